@@ -1,0 +1,63 @@
+using System;
+using System.Text;
+using System.Runtime.InteropServices;
+using System.Net.NetworkInformation;
+
+namespace SydaTia.Service
+{
+    public class InternetCheck
+    {
+        [DllImport("wininet.dll")]
+        private extern static bool InternetGetConnectedState(int Description, int ReservedValue);
+
+        /// <summary>
+        /// 是否能够连接到网络
+        /// </summary>
+        /// <returns>
+        /// true or false
+        /// </returns>
+        public static bool IsConnectInternet()
+        {
+            int desc = 0;
+            int r = 0;
+
+            return InternetGetConnectedState(desc, r);
+        }
+
+        /// <summary>
+        /// Ping IP or DomainName
+        /// </summary>
+        /// <param name="strIpOrDName">The string of  Ip or Domain Name</param>
+        /// <returns>true or false</returns>
+        public static bool PingIpOrDomainName(string strIpOrDName)
+        {
+            try
+            {
+                Ping objPingSender = new Ping();
+                PingOptions objPinOptions = new PingOptions();
+                objPinOptions.DontFragment = true;
+                string data = "";
+                byte[] buffer = Encoding.UTF8.GetBytes(data);
+                int intTimeout = 120;
+                PingReply objPinReply = objPingSender.Send(strIpOrDName, intTimeout, buffer, objPinOptions);
+
+                string strInfo = objPinReply.Status.ToString();
+                if (strInfo == "Success")
+                {
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+
+        }
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace SydaTia.ServiceLogic
+{
+    public class BaseService
+    {
+        public BaseService()
+        {
+        }
+    }
+    
+}
