@@ -33,7 +33,7 @@ namespace SydaTia.Service
     /// Passed as the int language argument of InitializeSDK, so the numbers must match what the
     /// engine expects.
     /// </summary>
-    enum SDK_LANGUAGE_ID : int
+    enum LanguageID : int
     {
         LANGUAGE_Unknow = 0,
         LANGUAGE_English = 1,
