@@ -744,7 +744,7 @@ namespace SydaTia
 
                             // The invite box opens only when the user chose invite in the result
                             // window.
-                            if (resultWnd != null && resultWnd.operation == ScheduleSuccessPromptWindow.ClickType.INVITE)
+                            if (resultWnd != null && resultWnd.operation == ScheduleSuccessPromptWindowOperation.Invite)
                             {
                                 mainWindow.ShowInviteBox();
                             }

@@ -998,7 +998,7 @@ namespace SydaTia
 
         private void Window_Closed(object sender, EventArgs e)
         {
-            BizVCInitTask.ExitApplication();
+            BrisaLinInitTask.ExitApplication();
         }
 
         private void txtMeetingID_LostFocus(object sender, RoutedEventArgs e)
@@ -1134,6 +1134,7 @@ namespace SydaTia
             {
                 this.Hide();
                 this.ShowInTaskbar = false;
+                GoToJoinMeeting(App.ProtocalData);
             }
         }
 

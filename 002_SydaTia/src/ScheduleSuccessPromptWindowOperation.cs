@@ -1,0 +1,12 @@
+namespace SydaTia
+{
+    /// <summary>
+    /// The button the user left the schedule result window with.
+    /// </summary>
+    public enum ScheduleSuccessPromptWindowOperation
+    {
+        Unkown,
+        Invite,
+        Confirm
+    }
+}
