@@ -1130,7 +1130,7 @@ namespace SydaTia
                 this.ShowMessageBox(this.FindResource("common_failed").ToString(), "");
             }
             else if (App.ConferenceService.SendMSM(this.InviteMeetingNumber, language,
-                ConfStatus.Success, this.TextMessagePhoneList.Select(tmi => tmi.PhoneNum).ToList()))
+                Models.Response.ConfStatus.Success, this.TextMessagePhoneList.Select(tmi => tmi.PhoneNum).ToList()))
             {
                 this.TextMessagePhoneList.Clear();
                 this.ShowMessageBox(this.FindResource("sendInviteMsg_textMsgSuccess").ToString(), "");

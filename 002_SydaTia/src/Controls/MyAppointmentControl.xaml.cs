@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Collections.ObjectModel;
 using SydaTia.Controls;
 using SydaTia.Models.Response;
-using SydaTia.Models.Utilities;
 using SydaTia.Service;
 
 namespace SydaTia.Controls

@@ -17,6 +17,13 @@ namespace SydaTia.Service
         {
 	        get
 	        {
+		        // A run or a test points the program at another server with appSettings APIBaseUrl.
+		        string configured = System.Configuration.ConfigurationManager.AppSettings["APIBaseUrl"];
+		        if (!string.IsNullOrEmpty(configured))
+		        {
+			        return configured.StartsWith("http") ? configured : "http://" + configured;
+		        }
+
 		        string scheme = "https";
 		        string strAPI = "api.meetingcloud.example";
 
