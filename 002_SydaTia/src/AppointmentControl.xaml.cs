@@ -738,7 +738,7 @@ namespace SydaTia
                             var scheduleConfInfo = App.ConferenceService.GetConfBymeetingNumber(meetingNumber);
                             if (scheduleConfInfo != null)
                             {
-                                mainWindow.InviteVirtualMeetingId = scheduleConfInfo.VirtualConfId ?? default(long);
+                                mainWindow.InviteVirtualMeetingId = scheduleConfInfo.VirtualConfId ?? default(uint);
                             }
 
 
