@@ -67,6 +67,11 @@ namespace SydaTia
         public static bool InMeetingProcess;
 
         /// <summary>
+        /// The number of the meeting being joined or started, or null.
+        /// </summary>
+        public static string CurrentMeetingNumber { get; private set; }
+
+        /// <summary>
         /// Raised with the file's path when the engine has converted a recording.
         /// </summary>
         public static event Action<string> RecordingFileConverted;
@@ -238,6 +243,7 @@ namespace SydaTia
         {
             logger.Info("preparing meeting " + meetingNo);
             InMeetingProcess = true;
+            CurrentMeetingNumber = meetingNo;
             SetMeetingButtonsEnabled(false);
         }
 
@@ -250,6 +256,7 @@ namespace SydaTia
         public static void ReleaseMeeting()
         {
             InMeetingProcess = false;
+            CurrentMeetingNumber = null;
             SetMeetingButtonsEnabled(true);
         }
 

@@ -56,6 +56,29 @@ namespace SydaTia
         }
 
         /// <summary>
+        /// The account's contacts, who can be called into meetings over IM.
+        /// </summary>
+        public static List<ContactModel> GetContacts()
+        {
+            using (var service = new BaseService<ResultWithData<List<ContactModel>>>("appapi/getContacts"))
+            {
+                var result = service.GetData(CloudRequest.Signed(new { }));
+                return result.HandleResult() && result.Data != null ? result.Data : new List<ContactModel>();
+            }
+        }
+
+        /// <summary>
+        /// Records the contacts invited to the meeting, as GetMeetingHaveInvitedContacts gives them.
+        /// </summary>
+        public static bool SaveMeetingInvitedContacts(uint virtualMeetingId, List<string> imAccounts)
+        {
+            using (var service = new BaseService<SimpleResult>("appapi/saveMeetingInvitedContacts"))
+            {
+                return service.PostData(CloudRequest.Signed(new { VirtualConfId = virtualMeetingId, ImAccounts = imAccounts })).HandleResult();
+            }
+        }
+
+        /// <summary>
         /// The IM accounts of the contacts already invited to the meeting.
         /// </summary>
         public static List<string> GetMeetingHaveInvitedContacts(uint virtualMeetingId)

@@ -1,5 +1,7 @@
 using System;
+using System.ComponentModel;
 using System.Windows;
+using SydaTia.Models.Response;
 
 namespace SydaTia.ViewModels
 {
@@ -159,5 +161,39 @@ namespace SydaTia.ViewModels
         public string Name { get; set; }
 
         public string SerialNo { get; set; }
+    }
+
+    /// <summary>
+    /// A contact in the contact list: picked or not, and the state of the last call to it.
+    /// </summary>
+    public class ContactItem : INotifyPropertyChanged
+    {
+        private bool selected;
+        private string statusText;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public ContactModel Contact { get; set; }
+
+        public bool Selected
+        {
+            get { return selected; }
+            set { selected = value; OnPropertyChanged("Selected"); }
+        }
+
+        public string StatusText
+        {
+            get { return statusText; }
+            set { statusText = value; OnPropertyChanged("StatusText"); }
+        }
+
+        private void OnPropertyChanged(string name)
+        {
+            var handler = PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(name));
+            }
+        }
     }
 }
