@@ -100,20 +100,20 @@ namespace SydaTia.Service
 			switch (language)
 			{
 				case "zh-cn":
-					nLanguage = (int)LibsHelper.SDKLanguage.SDK_LANG_CHS;
+					nLanguage = (int)LanguageID.LANGUAGE_Chinese_Simplified;
 					break;
 
 				case "zh-tw":
-					nLanguage = (int)LibsHelper.SDKLanguage.SDK_LANG_CHT;
+					nLanguage = (int)LanguageID.LANGUAGE_Chinese_Traditional;
 					break;
 
 				case "en-us":
-					nLanguage = (int)LibsHelper.SDKLanguage.SDK_LANG_EN;
+					nLanguage = (int)LanguageID.LANGUAGE_English;
 					productName = "Allatia";
 					break;
 
 				default:
-					nLanguage = (int)LibsHelper.SDKLanguage.SDK_LANG_EN;
+					nLanguage = (int)LanguageID.LANGUAGE_English;
 					break;
 			}
 
