@@ -480,6 +480,9 @@ namespace SydaTia
 
             //update live streaming choice
             LiveStreamingFeatureCheckBox.IsChecked = appointmentInfo.LiveStreamingFeature;
+            optionJbh.IsChecked = appointmentInfo.OptionJbh == 1;
+            (appointmentInfo.OptionVideoHost == 1 ? hostChecked : hostUnchecked).IsChecked = true;
+            (appointmentInfo.OptionVideoParticipants == 1 ? attendeeChecked : attendeeUnchecked).IsChecked = true;
 
             UpdateMeetingRoomsCapacityInfo();
             ResetDetailsUI();
@@ -635,6 +638,9 @@ namespace SydaTia
             }
 
             ConfInfo.LiveStreamingFeature = this.LiveStreamingFeatureCheckBox.IsChecked.Value;
+            ConfInfo.OptionJbh = this.optionJbh.IsChecked == true ? 1 : 0;
+            ConfInfo.OptionVideoHost = this.hostChecked.IsChecked == true ? 1 : 2;
+            ConfInfo.OptionVideoParticipants = this.attendeeChecked.IsChecked == true ? 1 : 2;
             BizDebugger watch = new BizDebugger();
             mainWindow.ShowLoadingBox();
 

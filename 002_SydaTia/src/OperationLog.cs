@@ -23,6 +23,7 @@ namespace SydaTia
             if (logThread == null)
             {
                 logThread = new Thread(PostLogThread);
+                logThread.IsBackground = true;
                 logThread.Start();
             }
 

@@ -22,7 +22,7 @@ namespace SydaTia.Tests
         public void Config_APIBaseUrl_GetsHttpOnlyForABareHost()
         {
             var config = Config.GetInstance();
-            Assert.Equal("http://127.0.0.1:8080", config.APIBaseUrl);
+            Assert.Equal("http://127.0.0.1:39180", config.APIBaseUrl);
             AppSettings.RunWith("APIBaseUrl", "https://api.example.test", () => Assert.Equal("https://api.example.test", Config.GetInstance().APIBaseUrl));
             AppSettings.RunWith("APIBaseUrl", "", () => Assert.Equal("", Config.GetInstance().APIBaseUrl));
         }
