@@ -272,7 +272,7 @@ namespace SydaTia
                     }
                 }
             };
-            if (Current == null || Current.Dispatcher.CheckAccess())
+            if (Current.Dispatcher.CheckAccess())
             {
                 update();
             }
