@@ -258,6 +258,7 @@ namespace SydaTia
             InMeetingProcess = false;
             CurrentMeetingNumber = null;
             SetMeetingButtonsEnabled(true);
+            Current.Dispatcher.BeginInvoke(new Action(() => LoginWindow?.ShowAfterLinkMeeting()));
         }
 
         private static void SetMeetingButtonsEnabled(bool enabled)

@@ -641,6 +641,25 @@ namespace SydaTia
                     this.JoinMeeting();
                 }
             }
+
+            if (!App.InMeetingProcess)
+            {
+                ShowAfterLinkMeeting();
+            }
+        }
+
+        /// <summary>
+        /// A meeting link hides this window while its meeting runs; when the meeting ends or the
+        /// link's meeting is refused, the window shows again on the join page, in the taskbar.
+        /// </summary>
+        public void ShowAfterLinkMeeting()
+        {
+            if ((Application.Current as App).AppStartedByProtocol && !this.IsVisible)
+            {
+                this.ShowInTaskbar = true;
+                this.Show();
+                this.Activate();
+            }
         }
 
         private void StartMeeting()
@@ -1291,7 +1310,7 @@ namespace SydaTia
             CheckingVerstionResult updateInfo = App.AppService.GetNewestVersionInformation();
             if (updateInfo.Result
                 && currentVersion != updateInfo.Data.NewVersionId
-                && this.Visibility == System.Windows.Visibility.Visible
+                && (Visibility)this.Dispatcher.Invoke(new Func<Visibility>(() => this.Visibility)) == System.Windows.Visibility.Visible
                 )
             {
                 this.Dispatcher.BeginInvoke(new Action(() =>

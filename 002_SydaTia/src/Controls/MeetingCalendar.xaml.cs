@@ -99,8 +99,19 @@ namespace SydaTia.Controls
         {
             bool otherMonth = e.RemovedDate.HasValue && e.AddedDate.HasValue
                 && (e.RemovedDate.Value.Year != e.AddedDate.Value.Year || e.RemovedDate.Value.Month != e.AddedDate.Value.Month);
+            if (settingDate || !otherMonth)
+            {
+                return;
+            }
+            // The selected day follows the user's paging into the month now shown, so that month
+            // is the one loaded.
+            DateTime shown = e.AddedDate.Value;
+            if (SelectedDate.Year != shown.Year || SelectedDate.Month != shown.Month)
+            {
+                Select(new DateTime(shown.Year, shown.Month, 1));
+            }
             var handler = CalendarDateChanged;
-            if (!settingDate && otherMonth && handler != null)
+            if (handler != null)
             {
                 handler();
             }

@@ -65,6 +65,13 @@ namespace SydaTia.Controls
             //显示加载中
             MainWindow mw = this.Tag as MainWindow;
             mw.ShowLoadingBox();
+            // A past date is moved to today, so after a reload the view never stays on a day that
+            // has already passed. It is moved before the query, so the month loaded is today's.
+            if (this.meetingCalendar.SelectedDate.Date < DateTime.Now.Date)
+            {
+                this.meetingCalendar.SetSelectedDate(DateTime.Now.Date);
+            }
+
             // The query always covers the whole month of the selected date: for 2024-03-17 it asks
             // from 2024-03-01 up to 2024-04-01.
             DateTime monthBeginTime = new DateTime(this.meetingCalendar.SelectedDate.Year, this.meetingCalendar.SelectedDate.Month, 1);
@@ -105,13 +112,6 @@ namespace SydaTia.Controls
             var getEndTimeGroups = from a in MyAppointment group a by a.EndTime.Date;
             var combineGroups = groups.Union(getEndTimeGroups);
             this.meetingCalendar.AppointmentDates = new ObservableCollection<DateTime>(combineGroups.Select(g => g.Key));
-
-            // A past date is moved to today, so after a reload the view never stays on a day that
-            // has already passed.
-            if (this.meetingCalendar.SelectedDate.Date < DateTime.Now.Date)
-            {
-                this.meetingCalendar.SetSelectedDate(DateTime.Now.Date);
-            }
 
             // Assigning SelectedDate rebuilds DisplayMyAppointment from the new list. Without this
             // line the day view would keep showing the old data.

@@ -5,8 +5,8 @@ using System.Windows.Controls;
 namespace SydaTia.Controls
 {
     /// <summary>
-    /// A meeting's start: the day it is set to, with the hour and the minute (in steps of 15) the
-    /// user picks. SelectedTimeChanged tells of the user's choice only.
+    /// A meeting's start: the day it is set to, with the hour and the minute (in steps of 15, and
+    /// the minute set) the user picks. SelectedTimeChanged tells of the user's choice only.
     /// </summary>
     public partial class TimeInputControl : UserControl
     {
@@ -21,7 +21,6 @@ namespace SydaTia.Controls
         {
             InitializeComponent();
             hourComboBox.ItemsSource = Enumerable.Range(0, 24).ToList();
-            minuteComboBox.ItemsSource = Enumerable.Range(0, 60 / MinuteStep).Select(i => i * MinuteStep).ToList();
             SetTime(DateTime.Now);
         }
 
@@ -36,14 +35,17 @@ namespace SydaTia.Controls
         }
 
         /// <summary>
-        /// Sets the day and the time; minutes off the 15-minute steps go down to the step before.
+        /// Sets the day and the time; a minute off the 15-minute steps (an edited meeting's start)
+        /// is listed beside them, so it stays until the user picks another.
         /// </summary>
         public void SetTime(DateTime time)
         {
             settingTime = true;
             date = time.Date;
             hourComboBox.SelectedItem = time.Hour;
-            minuteComboBox.SelectedItem = time.Minute / MinuteStep * MinuteStep;
+            minuteComboBox.ItemsSource = Enumerable.Range(0, 60 / MinuteStep).Select(i => i * MinuteStep)
+                .Union(new[] { time.Minute }).OrderBy(minute => minute).ToList();
+            minuteComboBox.SelectedItem = time.Minute;
             settingTime = false;
         }
 

@@ -40,7 +40,7 @@ namespace SydaTia.ServiceLogic
                 if (baseService.PostData(model).HandleResult())
                 {
                     App.Password = BaseTokenDataModel.MD5Hash(newPW);
-                    if (Properties.Settings.Default.AutoLogin)
+                    if (!string.IsNullOrEmpty(Properties.Settings.Default.StoredPwd))
                     {
                         Properties.Settings.Default.StoredPwd = App.Password;
                         Properties.Settings.Default.Save();

@@ -111,8 +111,9 @@ namespace SydaTia.ServiceLogic
             App.OriginalAutoStartStatus = Settings.Default.AutoLogin;
             App.OriginalRememberedMe = !string.IsNullOrEmpty(Settings.Default.StoredPwd);
 
-            Settings.Default.StoredUserName = rememberMe ? loginName : "";
-            Settings.Default.StoredPwd = rememberMe ? password : "";
+            // Auto login signs in with the stored name and password, so it keeps them too.
+            Settings.Default.StoredUserName = rememberMe || autoLogin ? loginName : "";
+            Settings.Default.StoredPwd = rememberMe || autoLogin ? password : "";
             Settings.Default.AutoLogin = autoLogin;
             Settings.Default.Save();
             return true;
