@@ -82,12 +82,6 @@ namespace SydaTia.Service
 
                 if (baseUrl.StartsWith("http"))
                 {
-                    // On OS major version 5 or lower, https is downgraded to http; Replace swaps
-                    // every occurrence of "https", not only the scheme.
-                    if (Environment.OSVersion.Version.Major <= 5 && baseUrl.StartsWith("https"))
-                    {
-                        baseUrl = baseUrl.Replace("https", "http");
-                    }
                     return baseUrl;
                 }
                 return string.Format("http://{0}", baseUrl);

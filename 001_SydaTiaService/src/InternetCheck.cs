@@ -32,6 +32,7 @@ namespace SydaTia.Service
                 // Timeout is 120 ms, so slow links can report false even when the host answers.
                 int intTimeout = 120;
                 System.Net.NetworkInformation.PingReply objPinReply = objPingSender.Send(strIpOrDName, intTimeout, buffer, objPinOptions);
+                objPingSender.Dispose();
                 string strInfo = objPinReply.Status.ToString();
                 // Compares the status name text, so only IPStatus.Success yields true.
                 if (strInfo == "Success")

@@ -66,6 +66,12 @@ namespace SydaTia
         private void OnPasteToMeetingTopic(object sender, DataObjectPastingEventArgs e)
         {
             string textData = e.DataObject.GetData(DataFormats.UnicodeText) as string;
+            // Data with no text, such as an image, cannot go into the topic.
+            if (textData == null)
+            {
+                e.CancelCommand();
+                return;
+            }
 
             // This is the length after the paste replaces the current selection, capped at 128.
             // For example, 120 characters with 5 selected plus 14 pasted gives 129, so the paste
@@ -635,6 +641,13 @@ namespace SydaTia
                         App.MeetingMaxCapacity), "");
                     return;
                 }
+            }
+
+            // An empty availability list leaves no capacity to book.
+            if (OperateMode == AppointmentControlOperateMode.Schedule && App.AccountType == AccountType.Shared && CapacityWithAvailabilityComboBox.SelectedIndex < 0)
+            {
+                mainWindow.ShowMessageBox(FindResource("ReserveRoomError").ToString(), FindResource("ReserveRoomErrorDescription").ToString());
+                return;
             }
 
             ConfInfo.LiveStreamingFeature = this.LiveStreamingFeatureCheckBox.IsChecked.Value;
@@ -1219,7 +1232,7 @@ namespace SydaTia
                 var timeSpan = new TimeSpan(selectedHour, selectedMinute, 0);
 
                 wnd.MeetingDuration = timeSpan;
-                wnd.SelectedRoomCapacity = this.RoomsCapacityList[CapacityWithAvailabilityComboBox.SelectedIndex].Capacity;
+                wnd.SelectedRoomCapacity = this.RoomsCapacityList.Select(p => p.Capacity).ElementAtOrDefault(CapacityWithAvailabilityComboBox.SelectedIndex);
                 wnd.RoomList = params_roomList;
                 wnd.RoomCapacityList = new ObservableCollection<int>(RoomsCapacityList.Select(p => p.Capacity));
                 wnd.InitUI();
@@ -1285,6 +1298,11 @@ namespace SydaTia
         {
             int selectedHour = this.HourSelectList[hourSelectComboBox.SelectedIndex];
             int selectedMinute = this.MinuteSelectList[minuteSelectComboBox.SelectedIndex];
+            // As in okBtn_Click, the full-minute box counts only when it is showing.
+            if (OperateMode == AppointmentControlOperateMode.Edit && (minuteSelectComboBoxForEditMeeting.Visibility == Visibility.Visible))
+            {
+                selectedMinute = this.MinuteSelectListForEditMeeting[minuteSelectComboBoxForEditMeeting.SelectedIndex];
+            }
             int minute = selectedHour * 60 + selectedMinute; //分钟
             int startAhead = StartAheadSpanList[StartMeetingAheadComboBox.SelectedIndex];
             string excludeMeetingNumber = null;

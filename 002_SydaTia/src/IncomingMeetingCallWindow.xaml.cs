@@ -43,7 +43,7 @@ namespace SydaTia
 
             this.Close();
             // Clearing these shared flags after Close lets MeetingCallBusiness accept the next
-            // incoming call; each exit path must reset both.
+            // incoming call; Window_Closed resets both as well, for a close by the system.
             MeetingCallBusiness.IncomingCallWindow = null;
             MeetingCallBusiness.IsHandingMessage = false;
         }
@@ -252,6 +252,9 @@ namespace SydaTia
             }
 
             MeetingCallRingtone.Stop();
+            // A close by the system, such as Alt+F4, frees the next call as the buttons do.
+            MeetingCallBusiness.IncomingCallWindow = null;
+            MeetingCallBusiness.IsHandingMessage = false;
         }
     }
 }

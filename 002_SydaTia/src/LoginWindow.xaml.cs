@@ -106,7 +106,7 @@ namespace SydaTia
 
         private void OnPasteMeetingID(object sender, DataObjectPastingEventArgs e)
         {
-            var p = e.DataObject.GetData(DataFormats.UnicodeText) as string;
+            var p = e.DataObject.GetData(DataFormats.UnicodeText) as string ?? string.Empty;
             p = p.Trim();
             p = p.Replace(" ", string.Empty);
             p = p.Replace("-", string.Empty);

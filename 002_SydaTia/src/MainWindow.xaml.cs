@@ -532,7 +532,7 @@ namespace SydaTia
                 if (!string.IsNullOrEmpty(userHead))
                     userHead=userHead.Replace("http://", "");
 
-                if (!string.IsNullOrEmpty(oldHeadUrl) && !userHead.Equals(oldHeadUrl))
+                if (!string.IsNullOrEmpty(oldHeadUrl) && userHead != oldHeadUrl)
                 {
                     var action = new Action<string>((imgUrl) =>
                     {
@@ -1167,7 +1167,7 @@ namespace SydaTia
         {
             var origin = this.RoomsProItemList;
             var result = new List<string>();
-            for (var i = 0; i < this.RoomsProItemListForCompare.Count(); i++)
+            for (var i = 0; this.RoomsProItemListForCompare != null && i < this.RoomsProItemListForCompare.Count(); i++)
             {
                 var oldCS = this.RoomsProItemListForCompare[i];
                 var newCS = origin[i];
@@ -1693,10 +1693,15 @@ namespace SydaTia
                                 }
 
                                 FileStream fs = new FileStream(path, FileMode.Create);
-
-                                var calendarSerializer = new Ical.Net.Serialization.iCalendar.Serializers.CalendarSerializer();
-                                calendarSerializer.Serialize(calendar, fs, Encoding.UTF8);
-                                fs.Close();
+                                try
+                                {
+                                    var calendarSerializer = new Ical.Net.Serialization.iCalendar.Serializers.CalendarSerializer();
+                                    calendarSerializer.Serialize(calendar, fs, Encoding.UTF8);
+                                }
+                                finally
+                                {
+                                    fs.Close();
+                                }
 
 
                                 System.Diagnostics.Process.Start(path);
@@ -1788,10 +1793,6 @@ namespace SydaTia
             this.accountSettingPopup.IsOpen = false;
 
             var addr = "https://";
-            if (Environment.OSVersion.Version.Major <= 5)
-            {
-                addr = "http://";
-            }
 
             string url = addr + App.SiteURL +
                          "/appapi/loginPro?"; //loginPro to simulate the post request from VC of sesion1
@@ -1811,6 +1812,7 @@ namespace SydaTia
             }
             catch (Exception)
             {
+                this.ShowMessageBox(this.FindResource("common_failed").ToString(), "");
             }
         }
 

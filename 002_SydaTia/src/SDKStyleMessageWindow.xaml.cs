@@ -17,6 +17,7 @@ namespace SydaTia
 
         private void ConfirmButton_Click(object sender, RoutedEventArgs e)
         {
+            this.dispatcherTimer?.Stop();
             this.Close();
         }
         public string Message
@@ -39,6 +40,7 @@ namespace SydaTia
 
                 if (secondsToClose > 0)
                 {
+                    this.dispatcherTimer?.Stop();
                     this.dispatcherTimer = new System.Windows.Threading.DispatcherTimer();
                     this.dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
                     this.dispatcherTimer.Interval = new TimeSpan(0, 0, 1);

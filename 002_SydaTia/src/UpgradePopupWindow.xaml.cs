@@ -171,6 +171,11 @@ namespace SydaTia
                 }
                 Environment.Exit(0);
             }
+            else if (e.Error != null)
+            {
+                updateNowBtn.Visibility = System.Windows.Visibility.Visible;
+                autoUpdateDownloadingContainer.Visibility = System.Windows.Visibility.Hidden;
+            }
         }
 
         private static string GetFileName(string url, string httpWebRequestMethod = "HEAD")
@@ -196,6 +201,7 @@ namespace SydaTia
                         if (httpWebResponse.Headers["Location"] != null)
                         {
                             fileName = GetFileName(httpWebResponse.Headers["Location"]);
+                            httpWebResponse.Close();
                             return fileName;
                         }
                     }
@@ -221,6 +227,7 @@ namespace SydaTia
                         }
 
                     }
+                    httpWebResponse.Close();
                 }
 
                 if (string.IsNullOrEmpty(fileName))

@@ -2,10 +2,15 @@ extern alias app;
 
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
+using AccountService = app::SydaTia.ServiceLogic.AccountService;
 using AppBaseService = app::SydaTia.Service;
 using AppMeeting = app::SydaTia.Service.Meeting;
 using AppService = app::SydaTia.ServiceLogic.AppService;
@@ -126,6 +131,53 @@ namespace SydaTia.Tests
             finally
             {
                 meeting.ReleaseSDK();
+            }
+        }
+
+        [Fact]
+        public void Meeting_SetAuthReturnCallback_RegistersTheCallbackGiven()
+        {
+            var meeting = AppMeeting.SharedInstance;
+            var results = new List<int>();
+            meeting.ReleaseSDK();
+            meeting.SetAuthReturnCallback(result => results.Add(result));
+            meeting.Initialize("zh-cn", null);
+            try
+            {
+                Assert.Equal(new[] { 0 }, results);
+            }
+            finally
+            {
+                meeting.ReleaseSDK();
+            }
+        }
+
+        [Fact]
+        public async Task AccountService_CompressesAPictureThatStaysLargeDownToQualityZeroAndStops()
+        {
+            // Noise stays over 256 KB as JPEG even at quality 0.
+            const int side = 4400;
+            string picture = Path.Combine(Path.GetTempPath(), "large-picture.bmp");
+            using (var bitmap = new Bitmap(side, side, PixelFormat.Format24bppRgb))
+            {
+                BitmapData data = bitmap.LockBits(new Rectangle(0, 0, side, side), ImageLockMode.WriteOnly, bitmap.PixelFormat);
+                var noise = new byte[data.Stride * side];
+                new Random(1).NextBytes(noise);
+                Marshal.Copy(noise, 0, data.Scan0, noise.Length);
+                bitmap.UnlockBits(data);
+                bitmap.Save(picture, ImageFormat.Bmp);
+            }
+            try
+            {
+                var compress = Task.Run(() => new AccountService().CompressImageToAvalialeSize(picture));
+                Assert.Same(compress, await Task.WhenAny(compress, Task.Delay(TimeSpan.FromMinutes(1))));
+                string compressed = await compress;
+                Assert.StartsWith(Path.Combine(BrisaLinInitTask.AppPath, "avatar"), compressed);
+                Assert.InRange(new FileInfo(compressed).Length, 1024 * 256, new FileInfo(picture).Length / 10);
+            }
+            finally
+            {
+                File.Delete(picture);
             }
         }
 

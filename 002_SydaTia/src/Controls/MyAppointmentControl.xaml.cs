@@ -107,11 +107,11 @@ namespace SydaTia.Controls
             }
 
             // Grouping by both start date and end date marks both days of a meeting that runs past
-            // midnight. Union removes groups that repeat, and Select then yields one key per day.
+            // midnight. Union compares groups by reference, so Distinct yields one key per day.
             var groups = from a in MyAppointment group a by a.StartTime.Date;
             var getEndTimeGroups = from a in MyAppointment group a by a.EndTime.Date;
             var combineGroups = groups.Union(getEndTimeGroups);
-            this.meetingCalendar.AppointmentDates = new ObservableCollection<DateTime>(combineGroups.Select(g => g.Key));
+            this.meetingCalendar.AppointmentDates = new ObservableCollection<DateTime>(combineGroups.Select(g => g.Key).Distinct());
 
             // Assigning SelectedDate rebuilds DisplayMyAppointment from the new list. Without this
             // line the day view would keep showing the old data.
@@ -232,9 +232,9 @@ namespace SydaTia.Controls
                             // must name a resource.
                             if (!App.ConferenceService.StartConference(appointment, ref StartMeetingResult) || !string.IsNullOrEmpty(StartMeetingResult))
                             {
+                                App.ReleaseMeeting();
                                 if (!string.IsNullOrEmpty(StartMeetingResult))
                                 {
-                                    App.ReleaseMeeting();
                                     this.mainWindow.ShowMessageBox(this.FindResource(StartMeetingResult).ToString(), "");
                                 }
                             }

@@ -80,9 +80,13 @@ namespace SydaTia.Controls
                     IsOwn = true
                 };
                 string resultResourceKey = "";
-                if (!App.ConferenceService.StartConference(appointment, ref resultResourceKey) && !string.IsNullOrEmpty(resultResourceKey))
+                if (!App.ConferenceService.StartConference(appointment, ref resultResourceKey))
                 {
-                    mainWindow.ShowMessageBox(FindResource(resultResourceKey).ToString(), "");
+                    App.ReleaseMeeting();
+                    if (!string.IsNullOrEmpty(resultResourceKey))
+                    {
+                        mainWindow.ShowMessageBox(FindResource(resultResourceKey).ToString(), "");
+                    }
                 }
             }
             finally

@@ -163,6 +163,7 @@ namespace SydaTia.Controls
                         }
                         catch
                         {
+                            contextMenuPopup.IsOpen = false;
                             MainWindow.ShowMessageBox(FindResource("FailedOpenFolder").ToString(), "");
                         }
                         break;

@@ -27,11 +27,6 @@ namespace SydaTia.Service
 		        string scheme = "https";
 		        string strAPI = "api.meetingcloud.example";
 
-                if (Environment.OSVersion.Version.Major <= 5)
-                {
-                    scheme = "http";
-                }
-
 		        string apiAddress = String.Format("{0}://{1}", scheme, strAPI);
 
 		        return apiAddress;

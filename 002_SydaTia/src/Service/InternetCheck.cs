@@ -40,6 +40,7 @@ namespace SydaTia.Service
                 byte[] buffer = Encoding.UTF8.GetBytes(data);
                 int intTimeout = 120;
                 PingReply objPinReply = objPingSender.Send(strIpOrDName, intTimeout, buffer, objPinOptions);
+                objPingSender.Dispose();
 
                 string strInfo = objPinReply.Status.ToString();
                 if (strInfo == "Success")

@@ -51,6 +51,10 @@ namespace SydaTia.Service
 
 		public void SetAuthReturnCallback(LibsHelper.CallbackDelegateAuthenticationReturn authReturn)
 		{
+			if (authReturn != null)
+			{
+				_authReturn = authReturn;
+			}
 			if (_authReturn != null)
 			{
 				LibsHelper.SetAuthenticationReturn(_authReturn);

@@ -131,7 +131,7 @@ namespace SydaTia.ServiceLogic
                 GetPicThumbnail(imagePath, compressedFilePath, compressRatio);
                 FileInfo fileInfo2 = new FileInfo(compressedFilePath);
 
-                if(fileInfo2.Length > 1024*256)
+                if(fileInfo2.Length > 1024*256 && compressRatio > 0)
                 {
                     CompressImageToAvalialeSize(imagePath, compressRatio - 10);
                 }

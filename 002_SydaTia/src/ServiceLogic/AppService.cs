@@ -51,8 +51,14 @@ namespace SydaTia.ServiceLogic
                 }
 
                 FileStream destination = new FileStream(installerPath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
-                baseService.Download(url, progress, destination, token);
-                destination.Close();
+                try
+                {
+                    baseService.Download(url, progress, destination, token);
+                }
+                finally
+                {
+                    destination.Close();
+                }
             }
         }
 
