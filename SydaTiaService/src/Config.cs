@@ -36,10 +36,10 @@ namespace SydaTia.Service
             {
                 return 0;
             }
-            int url;
-            if (int.TryParse(value, out url))
+            int number;
+            if (int.TryParse(value, out number))
             {
-                return url;
+                return number;
             }
             return 0;
         }

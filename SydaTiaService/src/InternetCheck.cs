@@ -27,8 +27,7 @@ namespace SydaTia.Service
                 System.Net.NetworkInformation.Ping objPingSender = new System.Net.NetworkInformation.Ping();
                 System.Net.NetworkInformation.PingOptions objPinOptions = new System.Net.NetworkInformation.PingOptions();
                 objPinOptions.DontFragment = true;
-                string data = "";
-                byte[] buffer = System.Text.Encoding.UTF8.GetBytes(data);
+                byte[] buffer = System.Text.Encoding.UTF8.GetBytes("");
                 // Timeout is 120 ms, so slow links can report false even when the host answers.
                 int intTimeout = 120;
                 System.Net.NetworkInformation.PingReply objPinReply = objPingSender.Send(strIpOrDName, intTimeout, buffer, objPinOptions);

@@ -18,10 +18,7 @@ namespace SydaTia.Service
         /// </returns>
         public static bool IsConnectInternet()
         {
-            int desc = 0;
-            int r = 0;
-
-            return InternetGetConnectedState(desc, r);
+            return InternetGetConnectedState(0, 0);
         }
 
         /// <summary>
@@ -36,8 +33,7 @@ namespace SydaTia.Service
                 Ping objPingSender = new Ping();
                 PingOptions objPinOptions = new PingOptions();
                 objPinOptions.DontFragment = true;
-                string data = "";
-                byte[] buffer = Encoding.UTF8.GetBytes(data);
+                byte[] buffer = Encoding.UTF8.GetBytes("");
                 int intTimeout = 120;
                 PingReply objPinReply = objPingSender.Send(strIpOrDName, intTimeout, buffer, objPinOptions);
                 objPingSender.Dispose();
