@@ -49,11 +49,11 @@ namespace SydaTia
             TimeZoneInfo.ClearCachedData();
             // A resource keyed by the zone Id supplies a localized name. When no such resource
             // exists, the system DisplayName is used.
-            object timeZoneId = System.Windows.Application.Current.TryFindResource(TimeZoneInfo.Local.Id);
+            object localizedZoneName = System.Windows.Application.Current.TryFindResource(TimeZoneInfo.Local.Id);
             string currentTmZoneDisplayName = TimeZoneInfo.Local.DisplayName;
-            if (timeZoneId != null)
+            if (localizedZoneName != null)
             {
-                currentTmZoneDisplayName = timeZoneId.ToString();
+                currentTmZoneDisplayName = localizedZoneName.ToString();
             }
             // The text is assigned only when it differs, so the once-a-second poll does not cause
             // layout work when nothing changed.
@@ -277,10 +277,10 @@ namespace SydaTia
 
             // Covers the whole calendar month of date, from the 1st at 00:00 to the last day at
             // 23:59:59. For example, February 2024 ends on the 29th.
-            var utcDt = new DateTime(date.Year, date.Month, 1);
-            var utcDt2 = new DateTime(date.Year, date.Month, DateTime.DaysInMonth(date.Year, date.Month), 23, 59, 59);
+            var monthBeginTime = new DateTime(date.Year, date.Month, 1);
+            var monthEndTime = new DateTime(date.Year, date.Month, DateTime.DaysInMonth(date.Year, date.Month), 23, 59, 59);
 
-            var meetingList = App.ConferenceService.GetConfsByLoginNameAndTime(utcDt, utcDt2, false);
+            var meetingList = App.ConferenceService.GetConfsByLoginNameAndTime(monthBeginTime, monthEndTime, false);
             foreach (var item in meetingList)
             {
                 ViewModels.Appointment app = new Appointment()
@@ -329,13 +329,13 @@ namespace SydaTia
             datePicker.SetStartDate(DateTime.Now);
         }
 
-        private void meetingCalendar_SelectedDateChanged(DateTime obj)
+        private void meetingCalendar_SelectedDateChanged(DateTime selectedDate)
         {
             MainWindow mainWindow = Tag as MainWindow;
             mainWindow.ShowLoadingBox();
             GetMeetingList(meetingCalendar.SelectedDate, true);
             //update right
-            DateTime sdateTime = obj;
+            DateTime sdateTime = selectedDate;
             // Today's date arrives as midnight, which is not after now. Today and past dates
             // therefore fall back to the next whole hour, as in Init.
             if (sdateTime <= DateTime.Now)
@@ -634,10 +634,10 @@ namespace SydaTia
                 // The range is inclusive. Both 2 and App.MeetingMaxCapacity are accepted.
                 if (inputConcurrentCount < 2 || inputConcurrentCount >  App.MeetingMaxCapacity)
                 {
-                    var tmpTxt = this.TryFindResource("appointment_InputInvalidCapacityPrompt").ToString();
+                    var promptTemplate = this.TryFindResource("appointment_InputInvalidCapacityPrompt").ToString();
                     mainWindow.ShowMessageBox(string.Format(
                         System.Globalization.CultureInfo.InvariantCulture,
-                        tmpTxt,
+                        promptTemplate,
                         App.MeetingMaxCapacity), "");
                     return;
                 }
@@ -849,10 +849,10 @@ namespace SydaTia
         /// <summary>
         /// A new start time moves the date picker and calendar to it and refreshes availability.
         /// </summary>
-        private void timeInput_SelectedTimeChanged(DateTime obj)
+        private void timeInput_SelectedTimeChanged(DateTime selectedTime)
         {
-            datePicker.SetDate(obj);
-            meetingCalendar.SetSelectedDateByOtherEvent(obj, false);
+            datePicker.SetDate(selectedTime);
+            meetingCalendar.SetSelectedDateByOtherEvent(selectedTime, false);
             UpdateMeetingRoomsCapacityInfo();
         }
 
@@ -977,7 +977,7 @@ namespace SydaTia
 
         private void txtHostPassword_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            if (IsAlphabetic(e.Text) == false)
+            if (IsAlphanumeric(e.Text) == false)
             {
                 ShowMeetingPswdPrompt();
                 e.Handled = true;
@@ -1017,7 +1017,7 @@ namespace SydaTia
             {
                 String PastingText = e.DataObject.GetData(typeof(String)) as String;
 
-                if (IsAlphabetic(PastingText))
+                if (IsAlphanumeric(PastingText))
                 {
                     bAllow = true;
                 }
@@ -1036,7 +1036,7 @@ namespace SydaTia
             }
         }
 
-        private bool IsAlphabetic(string s)
+        private bool IsAlphanumeric(string s)
         {
             // The + needs at least one character, so an empty string does not match.
             System.Text.RegularExpressions.Regex r = new System.Text.RegularExpressions.Regex("^[a-zA-Z0-9]+$");
@@ -1194,12 +1194,12 @@ namespace SydaTia
                 startTime = startTime.AddMinutes(-startAhead);
             }
 
-            var params_roomList = new List<RoomBasicMeetingListDataModel>();
+            var roomList = new List<RoomBasicMeetingListDataModel>();
             // Pages of 20 are fetched in turn, from 1 to TotalPage, and merged.
             var rooms = App.ConferenceService.GetAllConfsByRoomInSite(startTime, endTime, 1, 20);
             if (rooms.Data.Count > 0)
             {
-                params_roomList.AddRange(rooms.Data);
+                roomList.AddRange(rooms.Data);
             }
             if (rooms.TotalPage > 1)
             {
@@ -1208,12 +1208,12 @@ namespace SydaTia
                     rooms = App.ConferenceService.GetAllConfsByRoomInSite(startTime, endTime, i, 20);
                     if (rooms.Data.Count > 0)
                     {
-                        params_roomList.AddRange(rooms.Data);
+                        roomList.AddRange(rooms.Data);
                     }
                 }
             }
 
-            params_roomList.Sort(new RoomComparer());
+            roomList.Sort(new RoomComparer());
             AvailableTimeWindow wnd = new AvailableTimeWindow();
             var mainWindow = Tag as MainWindow;
             if (mainWindow != null)
@@ -1233,7 +1233,7 @@ namespace SydaTia
 
                 wnd.MeetingDuration = timeSpan;
                 wnd.SelectedRoomCapacity = this.RoomsCapacityList.Select(p => p.Capacity).ElementAtOrDefault(CapacityWithAvailabilityComboBox.SelectedIndex);
-                wnd.RoomList = params_roomList;
+                wnd.RoomList = roomList;
                 wnd.RoomCapacityList = new ObservableCollection<int>(RoomsCapacityList.Select(p => p.Capacity));
                 wnd.InitUI();
                 wnd.ShowDialog();

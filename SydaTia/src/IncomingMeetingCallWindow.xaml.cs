@@ -190,9 +190,8 @@ namespace SydaTia
 
                         try
                         {
-                            byte[] avatarData = null;
                             Uri avatarUrl = new Uri(userInfo.ImgFile);
-                            avatarData = wc.DownloadData(avatarUrl);
+                            byte[] avatarData = wc.DownloadData(avatarUrl);
                             if (avatarData == null)
                                 return;
 

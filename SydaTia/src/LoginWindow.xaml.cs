@@ -106,22 +106,22 @@ namespace SydaTia
 
         private void OnPasteMeetingID(object sender, DataObjectPastingEventArgs e)
         {
-            var p = e.DataObject.GetData(DataFormats.UnicodeText) as string ?? string.Empty;
-            p = p.Trim();
-            p = p.Replace(" ", string.Empty);
-            p = p.Replace("-", string.Empty);
+            var meetingId = e.DataObject.GetData(DataFormats.UnicodeText) as string ?? string.Empty;
+            meetingId = meetingId.Trim();
+            meetingId = meetingId.Replace(" ", string.Empty);
+            meetingId = meetingId.Replace("-", string.Empty);
             try
             {
-                char unwanted = p.First(c => !Char.IsDigit(c));
-                int firstUnwanted = p.IndexOf(unwanted);
-                p = p.Substring(0, firstUnwanted);
+                char unwanted = meetingId.First(c => !Char.IsDigit(c));
+                int firstUnwanted = meetingId.IndexOf(unwanted);
+                meetingId = meetingId.Substring(0, firstUnwanted);
             }
             catch (Exception) { }
 
-            if (p.Length > 0)
+            if (meetingId.Length > 0)
             {
                 var data = new DataObject();
-                data.SetText(p);
+                data.SetText(meetingId);
                 e.DataObject = data;
                 return;
             }
@@ -472,7 +472,7 @@ namespace SydaTia
 
         private void LoginInBackground(string loginName, string loginPswd, string loginSite, bool isADLogin, bool isRememberMe, bool isAutoLogin)
         {
-            LoginParam p = new LoginParam
+            LoginParam loginParam = new LoginParam
             {
                 LoginName = loginName,
                 LoginPswd = loginPswd,
@@ -486,21 +486,21 @@ namespace SydaTia
             {
                 try
                 {
-                    var d = pData as LoginParam;
+                    var param = pData as LoginParam;
 
                     string status = "";
                     string message = "";
 
                     bool loginSuccessed = false;
 
-                    if(d.IsADLogin)
+                    if(param.IsADLogin)
                     {
                         loginSuccessed = App.LoginService.ADLogin(
-                        d.LoginName,
-                        d.LoginPswd,
-                        d.LoginSite,
-                        d.IsRememberMe,
-                        d.IsAutoLogin,
+                        param.LoginName,
+                        param.LoginPswd,
+                        param.LoginSite,
+                        param.IsRememberMe,
+                        param.IsAutoLogin,
                         out status,
                         out message);
                     }else
@@ -508,10 +508,10 @@ namespace SydaTia
                         loginSuccessed = App.LoginService.Login(
                         out status,
                         out message,
-                        d.LoginName,
-                        d.LoginPswd,
-                        d.IsRememberMe,
-                        d.IsAutoLogin);
+                        param.LoginName,
+                        param.LoginPswd,
+                        param.IsRememberMe,
+                        param.IsAutoLogin);
                     }
 
                     LoginResult result = new LoginResult
@@ -528,7 +528,7 @@ namespace SydaTia
                     NLog.LogManager.GetCurrentClassLogger().Error(e);
                     Dispatcher.BeginInvoke(new Action<Exception>(HandleWebException), e);
                 }
-            }, p);
+            }, loginParam);
         }
 
         private void HandleLoginResult(LoginResult result)
@@ -1104,11 +1104,11 @@ namespace SydaTia
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             string currentVersion = App.AppService.GetAppCurrentVersion();
-            string[] a = currentVersion.Split('.');
+            string[] versionParts = currentVersion.Split('.');
             string version = string.Empty;
             int i = 0;
 
-            foreach (string sNum in a)
+            foreach (string sNum in versionParts)
             {
                 if (i >= 3)
                 {
@@ -1125,8 +1125,8 @@ namespace SydaTia
                 i++;
             }
 
-            string abbuildText = this.TryFindResource("login_version").ToString();
-            this.btnVersion.Content = abbuildText + version;
+            string versionLabel = this.TryFindResource("login_version").ToString();
+            this.btnVersion.Content = versionLabel + version;
             this.Init();
             viewLoaded = true;
 
@@ -1283,8 +1283,8 @@ namespace SydaTia
             if (string.IsNullOrEmpty(txtProxyAddress.Text)
                 || string.IsNullOrEmpty(txtProxyPort.Text))
             {
-                string message2 = this.TryFindResource("ProxyInvalidEntry").ToString();
-                ShowMessageBox(message2, "");
+                string errorMessage = this.TryFindResource("ProxyInvalidEntry").ToString();
+                ShowMessageBox(errorMessage, "");
                 return;
             }
 
@@ -1293,8 +1293,8 @@ namespace SydaTia
             LoginService loginService = new LoginService();
             if (!loginService.TestProxySettings())
             {
-                string message2 = this.TryFindResource("ProxySettingWrong").ToString();
-                ShowMessageBox(message2, "");
+                string errorMessage = this.TryFindResource("ProxySettingWrong").ToString();
+                ShowMessageBox(errorMessage, "");
                 return;
             }
 

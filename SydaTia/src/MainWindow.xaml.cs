@@ -115,9 +115,9 @@ namespace SydaTia
 
         private void AutoCheckUpdate()
         {
-            var vc = App.AppService.GetAppCurrentVersion();
+            var currentVersion = App.AppService.GetAppCurrentVersion();
             var updateInfo = App.AppService.GetNewestVersionInformation();
-            if (updateInfo.Result && vc != updateInfo.Data.NewVersionId)
+            if (updateInfo.Result && currentVersion != updateInfo.Data.NewVersionId)
             {
                 //确实有新版本的时候，这里模拟点击升级按钮
                 //但是由于当前线程不是UI线程，因此使用Dispatcher来执行
@@ -182,7 +182,7 @@ namespace SydaTia
             set
             {
                 SetValue(avatarImageBrushProperty, value);
-                avatar.Background = value as Brush;
+                avatar.Background = value;
             }
         }
 
@@ -589,17 +589,17 @@ namespace SydaTia
                 this.txtNewPW.BorderBrush = new SolidColorBrush(Colors.Red);
                 pass = false;
             }
-            bool fleg = true;
+            bool meetsPasswordRule = true;
             if(this.txtNewPW.Password.Length<8)
             {
-                fleg = false;
+                meetsPasswordRule = false;
             }
             string pattern = "^(?![0-9a-z]+$)(?![0-9A-Z]+$)(?![0-9\\W]+$)(?![a-z\\W]+$)(?![a-zA-Z]+$)(?![A-Z\\W]+$)[a-zA-Z0-9\\W_]+$";
             if (!Regex.IsMatch(this.txtNewPW.Password, pattern))
             {
-                fleg = false;
+                meetsPasswordRule = false;
             }
-            if(!fleg)
+            if(!meetsPasswordRule)
             {
                 this.ShowMessageBox(this.FindResource("account_pwRule").ToString(), "");
                 return;
@@ -854,10 +854,10 @@ namespace SydaTia
                         var param = InviteMeetingNumber + "$" + inviteMsgLang;
                         Task.Factory.StartNew((par) =>
                         {
-                            var metParams = par.ToString().Split('$');
-                            var metNumber = metParams[0];
+                            var meetingParams = par.ToString().Split('$');
+                            var meetingNumber = meetingParams[0];
                             var meetingDetail =
-                                App.ConferenceService.GetConfByMeetingNumberWithoutLogin(metNumber);
+                                App.ConferenceService.GetConfByMeetingNumberWithoutLogin(meetingNumber);
 
                             if (meetingDetail != null)
                             {
@@ -1124,8 +1124,8 @@ namespace SydaTia
                 return;
             }
 
-            var sendPars = App.ConferenceService.SMSInfo(this.InviteMeetingNumber, language);
-            if (string.IsNullOrEmpty(sendPars))
+            var smsInfo = App.ConferenceService.SMSInfo(this.InviteMeetingNumber, language);
+            if (string.IsNullOrEmpty(smsInfo))
             {
                 this.ShowMessageBox(this.FindResource("common_failed").ToString(), "");
             }
@@ -1169,11 +1169,11 @@ namespace SydaTia
             var result = new List<string>();
             for (var i = 0; this.RoomsProItemListForCompare != null && i < this.RoomsProItemListForCompare.Count(); i++)
             {
-                var oldCS = this.RoomsProItemListForCompare[i];
-                var newCS = origin[i];
-                if (!oldCS.Selected && newCS.Selected)
+                var oldItem = this.RoomsProItemListForCompare[i];
+                var newItem = origin[i];
+                if (!oldItem.Selected && newItem.Selected)
                 {
-                    result.Add(oldCS.SerialNo);
+                    result.Add(oldItem.SerialNo);
                 }
             }
 
@@ -1484,12 +1484,12 @@ namespace SydaTia
         {
             try
             {
-                var vc = App.AppService.GetAppCurrentVersion();
+                var currentVersion = App.AppService.GetAppCurrentVersion();
                 var updateInfo = App.AppService.GetNewestVersionInformation();
                 var win = new SydaTia.UpgradePopupWindow();
                 win.Owner = this;
 
-                if (updateInfo.Result && vc != updateInfo.Data.NewVersionId)
+                if (updateInfo.Result && currentVersion != updateInfo.Data.NewVersionId)
                 {
                     win.HasNewVersion = true;
                     win.NewVersion = updateInfo.Data.NewVersionId;
@@ -1510,7 +1510,7 @@ namespace SydaTia
                     //明确没有新版本的时候，点击升级菜单的时候
                     //应该提示
                     win.HasNewVersion = false;
-                    win.CurrentVersion = vc;
+                    win.CurrentVersion = currentVersion;
                 }
                 this.DisableOperateLayer.Visibility = Visibility.Visible;
                 win.ShowDialog();
@@ -1600,9 +1600,9 @@ namespace SydaTia
             }
             BizDebugger.Instance.Debug("Finished MainWindow.window_Loaded.PrivateMeetingRoom");
 
-            var siteAuthType = Properties.Settings.Default.ActiveDirectoryLoginSite;
+            var adLoginSite = Properties.Settings.Default.ActiveDirectoryLoginSite;
 
-            if( !string.IsNullOrEmpty(siteAuthType)&&!string.IsNullOrWhiteSpace(siteAuthType))
+            if( !string.IsNullOrEmpty(adLoginSite)&&!string.IsNullOrWhiteSpace(adLoginSite))
             {
                 this.changePWBtn.Visibility = Visibility.Collapsed;
             }
@@ -1718,8 +1718,8 @@ namespace SydaTia
                             {
                                 strMsgTitle = Uri.EscapeDataString(this.InviteMeetingName);
 
-                                string strCounterpart = Uri.EscapeDataString(emailInfo);
-                                System.Diagnostics.Process.Start(string.Format("mailto:{0}?subject={1}&body={2}", string.Empty, strMsgTitle, strCounterpart));
+                                string strMsgBody = Uri.EscapeDataString(emailInfo);
+                                System.Diagnostics.Process.Start(string.Format("mailto:{0}?subject={1}&body={2}", string.Empty, strMsgTitle, strMsgBody));
                             }
                             catch (Exception ex)
                             {
@@ -1792,15 +1792,13 @@ namespace SydaTia
         {
             this.accountSettingPopup.IsOpen = false;
 
-            var addr = "https://";
-
-            string url = addr + App.SiteURL +
+            string url = "https://" + App.SiteURL +
                          "/appapi/loginPro?"; //loginPro to simulate the post request from VC of sesion1
 
             string parms = "loginName=" + System.Uri.EscapeDataString(System.Uri.EscapeDataString(App.UserName));
-            var md5 = new BaseTokenDataModel(App.UserName, App.Password);
-            parms = parms + "&token=" + md5.Token;
-            parms = parms + "&timeStamp=" + md5.TimeStamp;
+            var tokenModel = new BaseTokenDataModel(App.UserName, App.Password);
+            parms = parms + "&token=" + tokenModel.Token;
+            parms = parms + "&timeStamp=" + tokenModel.TimeStamp;
 
             string siteSign = App.SiteURL.Substring(0, App.SiteURL.IndexOf('.'));
             parms = parms + "&siteSign=" + siteSign;

@@ -45,7 +45,6 @@ namespace SydaTia
             try
             {
                 IMLogModel eventDetail = new IMLogModel();
-                eventDetail.CalledUsers = new List<string>();
                 eventDetail.CalledUsers = relatedUsers;
 
                 string eventDetailJson = Newtonsoft.Json.JsonConvert.SerializeObject(eventDetail, new JsonSerializerSettings

@@ -53,8 +53,8 @@ namespace SydaTia
 
                     using (var decryptor = aes.CreateDecryptor())
                     {
-                        byte[] toEncryptArray = Convert.FromBase64String(strEncrypted);
-                        var decrypted = decryptor.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+                        byte[] encryptedArray = Convert.FromBase64String(strEncrypted);
+                        var decrypted = decryptor.TransformFinalBlock(encryptedArray, 0, encryptedArray.Length);
                         return UnicodeEncoding.UTF8.GetString(decrypted);
                     }
                 }

@@ -161,10 +161,10 @@ namespace SydaTia
             if (!e.Cancelled && e.Error == null)
             {
                 System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo { FileName = tempInstallerPath, UseShellExecute = true });
-                System.Diagnostics.Process p = System.Diagnostics.Process.GetCurrentProcess();
-                foreach (System.Diagnostics.Process process in System.Diagnostics.Process.GetProcessesByName(p.ProcessName))
+                System.Diagnostics.Process current = System.Diagnostics.Process.GetCurrentProcess();
+                foreach (System.Diagnostics.Process process in System.Diagnostics.Process.GetProcessesByName(current.ProcessName))
                 {
-                    if (process.Id == p.Id)
+                    if (process.Id == current.Id)
                     {
                         process.Kill();
                     }

@@ -108,10 +108,10 @@ namespace SydaTia.Controls
 
             // Grouping by both start date and end date marks both days of a meeting that runs past
             // midnight. Union compares groups by reference, so Distinct yields one key per day.
-            var groups = from a in MyAppointment group a by a.StartTime.Date;
-            var getEndTimeGroups = from a in MyAppointment group a by a.EndTime.Date;
-            var combineGroups = groups.Union(getEndTimeGroups);
-            this.meetingCalendar.AppointmentDates = new ObservableCollection<DateTime>(combineGroups.Select(g => g.Key).Distinct());
+            var startTimeGroups = from a in MyAppointment group a by a.StartTime.Date;
+            var endTimeGroups = from a in MyAppointment group a by a.EndTime.Date;
+            var dayGroups = startTimeGroups.Union(endTimeGroups);
+            this.meetingCalendar.AppointmentDates = new ObservableCollection<DateTime>(dayGroups.Select(g => g.Key).Distinct());
 
             // Assigning SelectedDate rebuilds DisplayMyAppointment from the new list. Without this
             // line the day view would keep showing the old data.

@@ -135,7 +135,7 @@ namespace SydaTia.Controls
             }
         }
 
-        private bool IsAlphabetic(string s)
+        private bool IsAlphanumeric(string s)
         {
             Regex regex = new Regex("^[a-zA-Z0-9]+$");
             return regex.IsMatch(s);
@@ -143,7 +143,7 @@ namespace SydaTia.Controls
 
         private void txtPW_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            if (!IsAlphabetic(e.Text))
+            if (!IsAlphanumeric(e.Text))
                 e.Handled = true;
         }
 
@@ -157,18 +157,18 @@ namespace SydaTia.Controls
 
         private void PasteHandler(object sender, DataObjectPastingEventArgs e)
         {
-            bool isText = false;
+            bool isAllowed = false;
             if ((e.DataObject.GetDataPresent(typeof(String))))
             {
                 string text = e.DataObject.GetData(typeof(String)) as string;
-                if (IsAlphabetic(text))
+                if (IsAlphanumeric(text))
                 {
-                    isText = true;
+                    isAllowed = true;
                 }
             }
             // The paste is cancelled unless the data is a string made only of ASCII letters and
             // digits.
-            if (!isText) e.CancelCommand();
+            if (!isAllowed) e.CancelCommand();
         }
 
     }

@@ -44,10 +44,10 @@ namespace SydaTia.Controls
             // The icon background depends on both the name and the hover flag; either change
             // re-runs the converter.
             var multiBinding = new MultiBinding();
-            var binding = new Binding("AvatarName") { Source = this };
-            var binding1 = new Binding("IsActive") { Source = this };
-            multiBinding.Bindings.Add(binding);
-            multiBinding.Bindings.Add(binding1);
+            var avatarNameBinding = new Binding("AvatarName") { Source = this };
+            var isActiveBinding = new Binding("IsActive") { Source = this };
+            multiBinding.Bindings.Add(avatarNameBinding);
+            multiBinding.Bindings.Add(isActiveBinding);
             multiBinding.Converter = new Converters.MenuItemAvatarConverter();
             avatar.SetBinding(Border.BackgroundProperty, multiBinding);
         }

@@ -79,8 +79,7 @@ namespace SydaTia.ServiceLogic
             {
                 var user = new BaseTokenDataModel(App.UserName, App.Password);
 
-                ResultWithData<ImageDataModel> result = null;
-                result = baseService.GetData(user);
+                ResultWithData<ImageDataModel> result = baseService.GetData(user);
 
                 if (result.HandleResult())
                 {
@@ -129,9 +128,9 @@ namespace SydaTia.ServiceLogic
             if (!String.IsNullOrEmpty(compressedFilePath))
             {
                 GetPicThumbnail(imagePath, compressedFilePath, compressRatio);
-                FileInfo fileInfo2 = new FileInfo(compressedFilePath);
+                FileInfo compressedFileInfo = new FileInfo(compressedFilePath);
 
-                if(fileInfo2.Length > 1024*256 && compressRatio > 0)
+                if(compressedFileInfo.Length > 1024*256 && compressRatio > 0)
                 {
                     CompressImageToAvalialeSize(imagePath, compressRatio - 10);
                 }
@@ -142,16 +141,16 @@ namespace SydaTia.ServiceLogic
             return imagePath;
         }
 
-        public static bool GetPicThumbnail(string sFile, string outPath, int flag)
+        public static bool GetPicThumbnail(string sFile, string outPath, int quality)
         {
             System.Drawing.Image image = System.Drawing.Image.FromFile(sFile);
             System.Drawing.Imaging.ImageFormat tFormat = image.RawFormat;
             
             System.Drawing.Imaging.EncoderParameters ep = new System.Drawing.Imaging.EncoderParameters();
-            long[] qy = new long[1];
-            qy[0] = flag;
+            long[] qualityValues = new long[1];
+            qualityValues[0] = quality;
 
-            System.Drawing.Imaging.EncoderParameter eParam = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, qy);
+            System.Drawing.Imaging.EncoderParameter eParam = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, qualityValues);
             ep.Param[0] = eParam;
 
             try

@@ -19,9 +19,7 @@ namespace SydaTia.ServiceLogic
 
         public string GetAppCurrentVersion()
         {
-            string version = Config.Version;
-
-            return version;
+            return Config.Version;
         }
 
         public CheckingVerstionResult GetNewestVersionInformation()
