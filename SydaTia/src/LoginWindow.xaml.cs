@@ -565,7 +565,7 @@ namespace SydaTia
             else
             {
                 IsLoggingInSign.Visibility = Visibility.Hidden;
-                if (result.Status != "100")
+                if (result.Status != SimpleResult.SuccessStatus)
                 {
                     ShowMessageBox(result.Message, "");
                 }

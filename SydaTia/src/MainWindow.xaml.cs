@@ -1273,7 +1273,7 @@ namespace SydaTia
             {
                 case DeleteOperationType.Appointment:
                     var resultCode = App.ConferenceService.CancelConf(delAppointmentOKBtn.Tag.ToString());
-                    if (!resultCode.Equals("100"))
+                    if (!resultCode.Equals(SimpleResult.SuccessStatus))
                     { 
                         if (resultCode.Equals("206"))
                         {
