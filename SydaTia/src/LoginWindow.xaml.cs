@@ -703,7 +703,7 @@ namespace SydaTia
                 LoadListBoxData();
                 HideLoadingBox();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 App.ReleaseMeeting();
                 HideLoadingBox();
@@ -839,11 +839,11 @@ namespace SydaTia
                     }
                 }
             }
-            catch (RalbeVikInternalServerException ex)
+            catch (RalbeVikInternalServerException)
             {
                 App.ConferenceService.JoinConference(txtMeetingID.Text, txtName.Text, false, false, null, "");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 App.ReleaseMeeting();
                 HideLoadingBox();
@@ -1142,7 +1142,7 @@ namespace SydaTia
                         {
                             AutoCheckUpdate();
                         }
-                        catch (RalbeVikNetworkException ex)
+                        catch (RalbeVikNetworkException)
                         {
                         }
                     }
